@@ -27,8 +27,10 @@ namespace InfoPathExtractionRules
                 }
                 else if (invoked && body != null)
                 {
-                    // Fields 2, 3 and 24 carry g_objCurrentFormData[3], [4] and [25].
-                    var fields = Encoding.Unicode.GetString(Convert.FromBase64String(body.Value)).Split(';');
+                    string[] fields;
+                    try { fields = Encoding.Unicode.GetString(Convert.FromBase64String(body.Value)).Split(';'); }
+                    catch (FormatException) { continue; }
+                    if (fields.Length < 25) continue;
                     fields[2] = "{{EditingSessionId}}";
                     fields[3] = "{{SolutionId}}";
                     fields[24] = "{{Canary}}";
