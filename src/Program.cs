@@ -12,8 +12,7 @@ namespace IpfsWebtestAutoFixer
         static void Main(string[] args)
         {
            
-            TextWriterTraceListener tr1 = new TextWriterTraceListener(System.Console.Error);
-            Trace.Listeners.Add(tr1);
+            Trace.Listeners.Add(new TextWriterTraceListener(Console.Error));
             
             string filepath = null;
             string filepatho = null;
