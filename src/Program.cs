@@ -15,7 +15,7 @@ namespace IpfsWebtestAutoFixer
             Trace.Listeners.Add(new TextWriterTraceListener(Console.Error));
             
             string filepath = null;
-            string filepatho = null;
+            string fixedFilepath = null;
             string invocationPath = null;
             if(args.Length > 0)
             {
@@ -23,7 +23,7 @@ namespace IpfsWebtestAutoFixer
             }
             if(args.Length > 1)
             {
-                filepatho = args[1];
+                fixedFilepath = args[1];
             }
             if(args.Length > 2)
             {
@@ -38,11 +38,11 @@ namespace IpfsWebtestAutoFixer
                 Console.Error.WriteLine("Web test to fix " + filepath + " does not exist.");
                 Environment.Exit(1);
             }
-            if(filepatho == null)
+            if(fixedFilepath == null)
             {
-                filepatho = ShowSaveFileDialog();
+                fixedFilepath = ShowSaveFileDialog();
             }
-            if(String.IsNullOrEmpty(filepatho))
+            if(String.IsNullOrEmpty(fixedFilepath))
             {
                 Console.Error.WriteLine("Path for auto fixed web test is null or empty.");
                 Environment.Exit(1);
@@ -53,7 +53,7 @@ namespace IpfsWebtestAutoFixer
             {
                 ipwtaf.InvocationPath = invocationPath;
             }
-            ipwtaf.fix(filepath, filepatho);
+            ipwtaf.fix(filepath, fixedFilepath);
            
         }
 
