@@ -48,12 +48,12 @@ namespace IpfsWebtestAutoFixer
                 Environment.Exit(1);
             }
            
-            var ipwtaf = new IpfsWebTestAutoFixer();
+            var fixer = new IpfsWebTestAutoFixer();
             if(invocationPath != null)
             {
-                ipwtaf.InvocationPath = invocationPath;
+                fixer.InvocationPath = invocationPath;
             }
-            ipwtaf.fix(filepath, fixedFilepath);
+            fixer.fix(filepath, fixedFilepath);
            
         }
 
